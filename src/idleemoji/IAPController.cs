@@ -1,0 +1,29 @@
+using UnityEngine;
+using Logger = UnityEngine.Logger;
+
+namespace idleemoji {
+	/// <summary>
+	/// Applies the effects of completed in-app purchases.
+	/// </summary>
+	public class IAPController : SingletonMono<IAPController> {
+
+		[HideInInspector]
+		public BallUpgradeable ballToWhichAddSpins;
+
+		/// <summary>
+		/// Adds 5 free spins to the ball set beforehand, then reopens its slots.
+		/// </summary>
+		public void AddSpins() {
+			ballToWhichAddSpins.AddFreeSpin(5);
+			SingletonMono<SlotsController>.instance.OpenSlots(ballToWhichAddSpins, false);
+		}
+
+		public void RemoveAds() {
+			AdNetworksManager.instance.DisableAds();
+		}
+
+		public void BuyCurrency(int count) {
+			SingletonMono<CurrencyController>.instance.gems.Add(count);
+		}
+    }
+}

@@ -48,9 +48,10 @@ namespace idleemoji
         public string name { get => _name; }
         /// <summary>
         /// Built once on first access from _priceScalingFactor as a single multiplicative rule from
-        /// level 0, so changing the factor after first use has no effect on prices.
+        /// level 0, so changing the factor after first use has no effect on prices. GetGrowed adds
+        /// value x growFactor at each step, so the rule's growFactor is the factor less one.
         /// </summary>
-        private GrowRule[] _priceGrowRules { get { if (!_isPriceGrowRulesTmp) { _isPriceGrowRulesTmp = true; _priceGrowRulesTmp = new GrowRule[1]; _priceGrowRulesTmp[0].afterLevel = 0; _priceGrowRulesTmp[0].growFactor = _priceScalingFactor; _priceGrowRulesTmp[0].isAdd = false; } return _priceGrowRulesTmp; } }
+        private GrowRule[] _priceGrowRules { get { if (!_isPriceGrowRulesTmp) { _isPriceGrowRulesTmp = true; _priceGrowRulesTmp = new GrowRule[1]; _priceGrowRulesTmp[0].afterLevel = 0; _priceGrowRulesTmp[0].growFactor = _priceScalingFactor - 1; _priceGrowRulesTmp[0].isAdd = false; } return _priceGrowRulesTmp; } }
         public TimeBonus boosterSpeed { get => _boosterSpeed; }
         public TimeBonus boosterSize { get => _boosterSize; }
         public TimeBonus boosterPower { get => _boosterPower; }
@@ -78,14 +79,10 @@ namespace idleemoji
         public double damageCurrentBoosted => damageCurrent * _boosterPower.currentMultiplier;
         /// <summary>
         /// Price grows with spins bought, not with level; with base 10 and factor 1.15, the second
-        /// spin costs about 11.5 if GetGrowed compounds per step.
+        /// spin costs 11.5, rounded to 12 by GetGrowed.
         /// </summary>
         public double spinPrice => GameFieldController.instance.GetGrowed(_costSpinBase, _priceGrowRules, _spinCount);
 
-        /// <summary>
-        /// Free spins and the slot flag are written by Save but never read back here, so they
-        /// restart from their field values on each load.
-        /// </summary>
         public void Load()
         {
             _boosterSpeed = new TimeBonus(name + "_ball_boosterSpeed", _boosterSpeedMultiplier);
@@ -95,6 +92,8 @@ namespace idleemoji
             // Key "_spins" differs from ID_SPINS_COUNT; Save uses the same literal, so both must
             // change together or saved spins are lost.
             _spinCount = DataManager.instance.GetInt(name + "_spins", 0);
+            _freeSpins = DataManager.instance.GetInt(name + "_freeSpins", 0);
+            _hasToConsumeFreeSpinWonAtSlot = DataManager.instance.GetBool(name + "_hasToConsumeFreeSpinWonAtSlot");
         }
         public void Save()
         {

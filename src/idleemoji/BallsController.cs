@@ -169,8 +169,7 @@ namespace idleemoji
 
 		public BallUpgradeable GetBall(int id)
 		{
-			// Only the upper bound is checked; a negative id throws instead of returning null.
-			if (_balls.Length > id) return _balls[id];
+			if (id >= 0 && _balls.Length > id) return _balls[id];
 			return null;
 		}
 

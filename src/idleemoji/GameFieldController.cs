@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using DG.Tweening;
 using System.Collections;
 
 namespace idleemoji {
@@ -266,12 +265,15 @@ namespace idleemoji {
         }
 
         public void AddLevel(int value) {
+            for(int i = 0; i < _circlesList.Count; i++) {
+                _circlesList[i].SetActive(false);
+            }
             _circlesList.Clear();
             _hpCurrent = 0;
             _hpTotal = 0;
 
-            // Skips levels at once; circles still on the field are dropped from the list without
-            // being deactivated.
+            // Skips levels at once; circles still on the field are switched off and dropped from
+            // the list.
             _levelCurrent += value;
             DataManager.instance.SetInt(KEY_LEVEL_CURRENT, _levelCurrent);
             onLevelUp?.Invoke(_levelCurrent);

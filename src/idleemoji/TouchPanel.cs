@@ -32,6 +32,7 @@ namespace idleemoji
         [SerializeField] float _widthExpanded = 420f;
 
          bool _isPressed;
+         float _pressedTime;
          bool _isSpeed;
          bool _isSize;
          bool _isPower;
@@ -82,18 +83,19 @@ namespace idleemoji
         public void OnPointerDown()
         {
             _isPressed = true;
-            // Each press starts its own coroutine; release stops it through _isPressed.
-            StartCoroutine(PressedHandler());
+            _pressedTime = Time.time;
+            StartCoroutine(PressedHandler(_pressedTime));
         }
         public void OnPointerUp()
         {
             _isPressed = false;
         }
-        private IEnumerator PressedHandler()
+        private IEnumerator PressedHandler(float timeStamp)
         {
-            // Hold half a second before repeating, then repeat every 0.1 s while held.
+            // Hold half a second before repeating, then repeat every 0.1 s while held. The time
+            // stamp ends this loop when a newer press has started its own.
             yield return new WaitForSeconds(0.5f);
-            while(_isPressed)
+            while(_isPressed && timeStamp == _pressedTime)
             {
                 yield return new WaitForSeconds(0.1f);
                 OnClickUpgrade();

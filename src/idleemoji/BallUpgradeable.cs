@@ -79,7 +79,7 @@ namespace idleemoji
         public double damageCurrentBoosted => damageCurrent * _boosterPower.currentMultiplier;
         /// <summary>
         /// Price grows with spins bought, not with level; with base 10 and factor 1.15, the second
-        /// spin costs 11.5, rounded to 12 by GetGrowed.
+        /// spin costs about 11.5 (1.15f less one is 0.14999998 as a float, so GetGrowed rounds it to 11).
         /// </summary>
         public double spinPrice => GameFieldController.instance.GetGrowed(_costSpinBase, _priceGrowRules, _spinCount);
 

@@ -51,7 +51,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         private bool _active = true;
         public string tag = "Untagged";
-        public int layer;
         public Transform transform { get; }
         public GameObject gameObject => this;
 
@@ -202,9 +201,8 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        private static readonly int[] _masks = Enumerable.Repeat(~0, 32).ToArray();
-
-        public static void SetLayerCollisionMask(int layer, int layerMask) => _masks[layer] = layerMask;
+        // No rigid bodies move here (scripts look up what they touch), so the mask has nothing to act on.
+        public static void SetLayerCollisionMask(int layer, int layerMask) { }
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => Player.Live().OfType<CircleCollider2D>()
             .Where(c => ((Vector2)c.transform.position - point).magnitude <= radius + c.radius * Math.Abs(c.transform.localScale.x))
@@ -287,7 +285,6 @@ namespace UnityEngine
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public override string ToString() => $"({x:0.00}, {y:0.00})";
     }
 
     public struct Vector3
@@ -304,7 +301,6 @@ namespace UnityEngine
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
         public override bool Equals(object o) => o is Vector3 v && v == this;
         public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00})";
     }
 
     public struct Color

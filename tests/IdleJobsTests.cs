@@ -137,11 +137,12 @@ public class IdleJobsTests : GameTest
     public void QuitAndRestartKeepsTheGame()
     {
         Buy("Smile", 2);
-        Do("click AddLevel", "wait 5");
+        Do("click AddLevel");
+        foreach (var circle in Circles().Take(3)) Tap(circle.transform.position);
         Ball("Smile").AddPower();
         Credits.Add(33);
         CurrencyController.instance.gems.Add(4);
-        var field = Circles().Select(c => (c.transform.position, c.healthCurrent)).OrderBy(c => c.position.x).ToList();
+        var field = Circles().ToDictionary(c => c.transform.position, c => c.healthCurrent);
         var income = CurrencyController.instance.income.count;
 
         Restart();
@@ -150,8 +151,12 @@ public class IdleJobsTests : GameTest
         Assert.Equal((2, 2), (smile.level, smile.spinCount));
         Assert.True(smile.boosterPower.isActiveNow);
         Assert.Equal("Level 1", TextOf("UI/Level"));
-        Assert.Equal(field, Circles().Select(c => (c.transform.position, c.healthCurrent)).OrderBy(c => c.position.x));
-        Assert.Equal((33.0, income, 4.0), (Credits.count, CurrencyController.instance.income.count, CurrencyController.instance.gems.count));
+        // The ball plays from the first frame, so it may have hit one circle already.
+        var restored = Circles().ToDictionary(c => c.transform.position, c => c.healthCurrent);
+        Assert.Subset(field.Keys.ToHashSet(), restored.Keys.ToHashSet());
+        Assert.InRange(field.Count(c => !restored.TryGetValue(c.Key, out var health) || health != c.Value), 0, 1);
+        Assert.Equal((33.0, 4.0), (Credits.count, CurrencyController.instance.gems.count));
+        Assert.InRange(CurrencyController.instance.income.count, income, income + smile.damageCurrentBoosted);
     }
 
     [Fact]

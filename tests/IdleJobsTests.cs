@@ -102,9 +102,9 @@ public class IdleJobsTests : GameTest
     [Fact]
     public void SlotPrizeSwitchesBoosterOnWithCountdown()
     {
-        Buy("Smile");
-        var smile = Ball("Smile");
         UnityEngine.Random.InitState(7);
+        Buy("Smile", 3);
+        var smile = Ball("Smile");
         Credits.Add(1e9);
         Do("click Smile");
         for (int i = 0; i < 200 && !(smile.boosterSpeed.isActiveNow || smile.boosterSize.isActiveNow || smile.boosterPower.isActiveNow); i++)
@@ -116,6 +116,13 @@ public class IdleJobsTests : GameTest
         Assert.True(Shown("Smile/Bonuses/" + booster.Item2 + "Icon"));
         Assert.Equal("60", TextOf("Smile/Bonuses/" + booster.Item2 + "Icon/" + booster.Item2 + "Time"));
         Assert.Equal(2, booster.Item1.currentMultiplier);
+
+        Do("click Close", "click TouchPanel");
+        var touchBooster = BallsController.instance.touchBooster;
+        for (int i = 0; i < 200 && !touchBooster.isActiveNow; i++)
+            Do("click Spin");
+        Do("wait 0.1");
+        Assert.Equal("60", TextOf("UI/TouchPanel/TouchBooster"));
     }
 
     [Fact]

@@ -114,6 +114,7 @@ namespace idleemoji
             _touchAssigned.boosterSize.onStatusChanged -= OnBonusesChanged;
             _touchAssigned.boosterPower.onStatusChanged -= OnBonusesChanged;
             BallsController.instance.touchBooster.onStatusChanged -= ReadParameters;
+            BallsController.instance.touchBooster.onStatusChanged -= OnBonusesChanged;
         }
         public void OnClickUpgrade()
         {
@@ -133,6 +134,7 @@ namespace idleemoji
             _touchAssigned.boosterSize.onStatusChanged += OnBonusesChanged;
             _touchAssigned.boosterPower.onStatusChanged += OnBonusesChanged;
             BallsController.instance.touchBooster.onStatusChanged += ReadParameters;
+            BallsController.instance.touchBooster.onStatusChanged += OnBonusesChanged;
 
             CurrencyController.instance.credits.onChanged += OnCurrencyChanged;
             OnCurrencyChanged(CurrencyController.instance.credits.count);

@@ -85,7 +85,7 @@ public class Merge2048Tests : GameTest
     {
         Do("hidebanner");
         Assert.Equal(1, Count("[ads] banner hidden"));
-        Assert.InRange((GAEvent.instance.GetUTC() - System.DateTime.Now).TotalSeconds, -1, 1);
+        Assert.InRange((GAEvent.instance.GetUTC() - System.DateTime.UtcNow).TotalSeconds, -1, 1);
         Do("products");
         Assert.Equal(1, GAEvent.instance.HasProductsInfo);
         Do("wait 0.02");

@@ -177,7 +177,7 @@ namespace merge2048
 
         public DateTime GetUTC()
         {
-            return DateTime.Now;
+            return DateTime.UtcNow;
         }
 
         public void OpenUrl()

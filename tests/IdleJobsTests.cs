@@ -80,8 +80,15 @@ public class IdleJobsTests : GameTest
     [Fact]
     public void HoldingPanelRepeatsUpgrade()
     {
+        Do("hold Smile 1", "hold TouchPanel 1");
+        Assert.False(Shown("Slots/SlotsPanel"));
+        Assert.Equal(0, Count("UNLOCK Smile"));
+
+        Buy("Smile");
+        Credits.Add(100);
         Do("hold Smile 1");
-        Assert.InRange(Count("UNLOCK Smile"), 4, 5);
+        Assert.True(Shown("Slots/SlotsPanel"));
+        Assert.Equal(1, Count("UNLOCK Smile"));
     }
 
     [Fact]

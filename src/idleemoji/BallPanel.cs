@@ -114,8 +114,10 @@ namespace idleemoji
         {
             yield return new WaitForSeconds(0.5f);
             // The time-stamp check ends this loop when a newer press has started its own
-            // coroutine, so a quick release and re-press cannot leave two repeaters running.
-            while (_isPressed && timeStamp == _pressedTime)
+            // coroutine, so a quick release and re-press cannot leave two repeaters running. Like
+            // the click, it needs an enabled button, and it repeats only once the ball is bought,
+            // so the unlock is counted once.
+            while (_isPressed && timeStamp == _pressedTime && _btnUpgrade.interactable && _ballAssigned.spinCount > 0)
             {
                 yield return new WaitForSeconds(0.1f);
                 OnClickUpgrade();

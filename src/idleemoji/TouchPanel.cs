@@ -93,9 +93,10 @@ namespace idleemoji
         private IEnumerator PressedHandler(float timeStamp)
         {
             // Hold half a second before repeating, then repeat every 0.1 s while held. The time
-            // stamp ends this loop when a newer press has started its own.
+            // stamp ends this loop when a newer press has started its own; like the click, it needs
+            // an enabled button.
             yield return new WaitForSeconds(0.5f);
-            while(_isPressed && timeStamp == _pressedTime)
+            while(_isPressed && timeStamp == _pressedTime && _btnUpgrade.interactable)
             {
                 yield return new WaitForSeconds(0.1f);
                 OnClickUpgrade();

@@ -145,6 +145,7 @@ namespace idleemoji
             _ballAssigned.onSetSprites -= SetButtonGraphics;
             GameFieldController.instance.onLevelUp -= OnLevelUp;
             GameFieldController.instance.onReset -= OnReset;
+            CurrencyController.instance.credits.onChanged -= OnCurrencyChanged;
         }
 
         public void OnClickUpgrade()
@@ -168,8 +169,7 @@ namespace idleemoji
 
         /// <summary>
         /// Must be called once before any handler fires, since every property and handler
-        /// dereferences the assigned ball. The stat, booster, level and reset subscriptions are
-        /// undone in Dispose, but the credits subscription is not.
+        /// dereferences the assigned ball. Its subscriptions are undone in Dispose.
         /// </summary>
         public void Init(BallUpgradeable ball)
         {

@@ -102,9 +102,6 @@ namespace idleemoji
                 OnClickUpgrade();
             }
         }
-        /// <summary>
-        /// Currency listener added in Init is not removed here.
-        /// </summary>
         private void Dispose()
         {
             _btnUpgrade.onClick.RemoveAllListeners();
@@ -116,6 +113,7 @@ namespace idleemoji
             _touchAssigned.boosterPower.onStatusChanged -= OnBonusesChanged;
             BallsController.instance.touchBooster.onStatusChanged -= ReadParameters;
             BallsController.instance.touchBooster.onStatusChanged -= OnBonusesChanged;
+            CurrencyController.instance.credits.onChanged -= OnCurrencyChanged;
         }
         public void OnClickUpgrade()
         {

@@ -100,6 +100,7 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public bool CompareTag(string tag) => gameObject.tag == tag;
     }
 
     public class MonoBehaviour : Component

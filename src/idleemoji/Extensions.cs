@@ -1,5 +1,4 @@
 using System.Globalization;
-using UnityEngine;
 
 namespace idleemoji
 {
@@ -19,11 +18,6 @@ namespace idleemoji
                 i++;
             }
             return value.ToString("0.#", CultureInfo.InvariantCulture) + _suffixes[i];
-        }
-
-        public static bool CompareTagExternal(this Transform transform, string tag)
-        {
-            return transform.gameObject.tag == tag;
         }
     }
 }

@@ -355,7 +355,7 @@ namespace idleemoji {
         }
 
         private void CheckLastVisit() {
-            if(SingletonMono<UIController>.instance.isTutuorialPanelActive) return;
+            if(SingletonMono<UIController>.instance.isTutorialPanelActive) return;
 
             var lastVisitDateTime = DataManager.instance.LoadDateTime(KEY_DATETIME_LASTVISIT);
             // MinValue means no visit was ever saved, so a first launch offers nothing.

@@ -26,7 +26,7 @@ namespace idleemoji
 
         private double _returnCoins;
 
-        public bool isTutuorialPanelActive => _tutorialPanel.activeSelf;
+        public bool isTutorialPanelActive => _tutorialPanel.activeSelf;
 
         private void Awake()
         {

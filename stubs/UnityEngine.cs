@@ -253,8 +253,6 @@ namespace UnityEngine
         public static void Log(object message) => Console.WriteLine(message);
     }
 
-    public class Logger { }
-
     public static class Mathf
     {
         public const float PI = (float)Math.PI;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Logger = UnityEngine.Logger;
 
 namespace idleemoji {
 	/// <summary>

@@ -97,7 +97,7 @@ namespace idleemoji
 				UIController.instance.GenerateBallPanel(_balls[i]);
 				var bv = Instantiate(_balls[i].prefab).GetComponent<BallView>();
 				// Each ball view spawns at a random point within half a unit of the origin.
-				bv.transform.position = new Vector3(Random.Range(-0.5f, 0.5f), UnityEngine.Random.Range(-0.5f, 0.5f), 0);
+				bv.transform.position = new Vector3(Random.Range(-0.5f, 0.5f), Random.Range(-0.5f, 0.5f), 0);
 				bv.Init(_balls[i]);
 			}
 

@@ -351,11 +351,11 @@ namespace idleemoji {
         }
 
         public void SaveDateCurrent() {
-            DataManager.instance.Save(System.DateTime.UtcNow, KEY_DATETIME_LASTVISIT);
+            DataManager.instance.Save(DateTime.UtcNow, KEY_DATETIME_LASTVISIT);
         }
 
         private void CheckLastVisit() {
-            if(SingletonMono<UIController>.instance.isTutorialPanelActive) return;
+            if(UIController.instance.isTutorialPanelActive) return;
 
             var lastVisitDateTime = DataManager.instance.LoadDateTime(KEY_DATETIME_LASTVISIT);
             // MinValue means no visit was ever saved, so a first launch offers nothing.
@@ -363,14 +363,14 @@ namespace idleemoji {
             
             var wasShowingAdLastVisit = DataManager.instance.Load<bool>(KEY_WAS_SHOWING_AD_LAST_VISIT);
             var wasPurchasingIAPLastVisit = DataManager.instance.Load<bool>(KEY_WAS_PURCHASING_IAP_LAST_VISIT);
-            var secondsFromLastVisit = (System.DateTime.UtcNow - lastVisitDateTime).TotalSeconds;
+            var secondsFromLastVisit = (DateTime.UtcNow - lastVisitDateTime).TotalSeconds;
 
             // Short absences over 5 seconds count only if no ad or purchase was in progress; over
             // 90 seconds they always count. Earnings are seconds times total dps times the global
             // multiplier, truncated, e.g. 100 s at 2 dps and x1.5 gives 300.
             if(!wasShowingAdLastVisit && !wasPurchasingIAPLastVisit && secondsFromLastVisit > 5 || secondsFromLastVisit > 90) {
-                var finalTime = Math.Truncate(secondsFromLastVisit * SingletonMono<BallsController>.instance.dpsTotal * SingletonMono<BallsController>.instance.multiplierGlobal.value);
-                SingletonMono<UIController>.instance.ShowPanelReturn(finalTime);
+                var finalTime = Math.Truncate(secondsFromLastVisit * BallsController.instance.dpsTotal * BallsController.instance.multiplierGlobal.value);
+                UIController.instance.ShowPanelReturn(finalTime);
             }
         }
 
@@ -384,9 +384,9 @@ namespace idleemoji {
             // One hour gives 3600 seconds at the same rate as offline earnings.
             int seconds = hours * 60 * 60;
 
-            double coins = Math.Truncate(seconds * SingletonMono<BallsController>.instance.dpsTotal * SingletonMono<BallsController>.instance.multiplierGlobal.value);
+            double coins = Math.Truncate(seconds * BallsController.instance.dpsTotal * BallsController.instance.multiplierGlobal.value);
 
-            SingletonMono<CurrencyController>.instance.credits.Add(coins);
+            CurrencyController.instance.credits.Add(coins);
         }
 
         /////////////////// Reset ///////////////////
@@ -399,9 +399,9 @@ namespace idleemoji {
                 // them together.
                 _circlesList[i].transform.SetParent(_resetRotator);
             }
-            SingletonMono<CurrencyController>.instance.income.Consume(SingletonMono<CurrencyController>.instance.income.count);
-            SingletonMono<CurrencyController>.instance.credits.Consume(SingletonMono<CurrencyController>.instance.credits.count);
-            SingletonMono<BallsController>.instance.SetBallsParent(_resetRotator);
+            CurrencyController.instance.income.Consume(CurrencyController.instance.income.count);
+            CurrencyController.instance.credits.Consume(CurrencyController.instance.credits.count);
+            BallsController.instance.SetBallsParent(_resetRotator);
             _particlesReset.Play();
 
             StartCoroutine(RotatorReset());
@@ -434,7 +434,7 @@ namespace idleemoji {
                 _circlesList[i].gameObject.SetActive(false);
             }
             _circlesList.Clear();
-            SingletonMono<BallsController>.instance.ResetBalls();
+            BallsController.instance.ResetBalls();
             // Waits one frame after ResetBalls before deactivating what is still under the
             // rotator.
             yield return null;
@@ -443,8 +443,8 @@ namespace idleemoji {
             }
 
 
-            SingletonMono<InputController>.instance.touchStats.ResetStats();
-            CurrencyController cc = SingletonMono<CurrencyController>.instance;
+            InputController.instance.touchStats.ResetStats();
+            CurrencyController cc = CurrencyController.instance;
             // Income is consumed again after the animation, since it may have grown during the 5
             // seconds.
             cc.income.Consume(cc.income.count);

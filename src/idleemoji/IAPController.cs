@@ -14,7 +14,7 @@ namespace idleemoji {
 		/// </summary>
 		public void AddSpins() {
 			ballToWhichAddSpins.AddFreeSpin(5);
-			SingletonMono<SlotsController>.instance.OpenSlots(ballToWhichAddSpins, false);
+			SlotsController.instance.OpenSlots(ballToWhichAddSpins, false);
 		}
 
 		public void RemoveAds() {
@@ -22,7 +22,7 @@ namespace idleemoji {
 		}
 
 		public void BuyCurrency(int count) {
-			SingletonMono<CurrencyController>.instance.gems.Add(count);
+			CurrencyController.instance.gems.Add(count);
 		}
     }
 }

@@ -57,12 +57,12 @@ namespace merge2048
         {
             if (m_Resume == true)
             {
-                m_ResumeDate = System.DateTime.Now;
+                m_ResumeDate = DateTime.Now;
                 m_Resume = false;
             }
             if (m_Pause == true)
             {
-                m_PauseDate = System.DateTime.Now;
+                m_PauseDate = DateTime.Now;
                 m_Pause = false;
             }
         }

@@ -70,7 +70,7 @@ namespace idleemoji
         {
             // Screen aspect relative to 9:16 (0.5625). A 1080x1920 screen gives 1.0; a 1200x1600
             // screen gives 0.75 / 0.5625 = 1.333, so 270 becomes 360.
-            get { return (float) Screen.width / (float) Screen.height / 0.5625f; }
+            get { return (float) Screen.width / Screen.height / 0.5625f; }
         }
 
         private void SetScale()

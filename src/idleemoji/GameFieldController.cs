@@ -283,7 +283,7 @@ namespace idleemoji {
         public void SpawnParticle(bool isDestroy, Vector2 pos) {
             GameObject g = PoolManager.Get(isDestroy ? _particleDestroy : _particleTap);
             g.transform.position = pos;
-            g.gameObject.SetActive(true);
+            g.SetActive(true);
         }
 
         #region Save
@@ -330,10 +330,9 @@ namespace idleemoji {
 
                     _hpTotal -= hp - hpFromString;
                 }
-                var savingArray = new List<CircleData>();
                 // The saved list is emptied once loaded, so the same circles are not restored
                 // twice.
-                DataManager.instance.SaveArray(savingArray, KEY_LEVEL_CIRCLES);
+                DataManager.instance.SaveArray(new List<CircleData>(), KEY_LEVEL_CIRCLES);
 
                 if(_hpCurrent != hpsum) {
                     _hpCurrent = hpsum;
@@ -419,7 +418,7 @@ namespace idleemoji {
             while(timer < 5) {
                 yield return null;
                 timer += Time.deltaTime;
-                _resetRotator.transform.Rotate(Vector3.forward, Time.deltaTime * -30);
+                _resetRotator.Rotate(Vector3.forward, Time.deltaTime * -30);
                 // Scale falls linearly from 1 to 0 over 5 seconds, then is restored for the next
                 // use.
                 _resetRotator.localScale = Mathf.Lerp(1, 0, timer / 5) * Vector3.one;
@@ -431,14 +430,14 @@ namespace idleemoji {
                 // rotator.
                 PoolManager.ParentSetOf(_circlesList[i], _prefabCircle);
                 _circlesList[i].transform.eulerAngles = Vector3.zero;
-                _circlesList[i].gameObject.SetActive(false);
+                _circlesList[i].SetActive(false);
             }
             _circlesList.Clear();
             BallsController.instance.ResetBalls();
             // Waits one frame after ResetBalls before deactivating what is still under the
             // rotator.
             yield return null;
-            for(int i = 0; i < _resetRotator.transform.childCount; i++) {
+            for(int i = 0; i < _resetRotator.childCount; i++) {
                 _resetRotator.GetChild(i).gameObject.SetActive(false);
             }
 
@@ -509,7 +508,6 @@ namespace idleemoji {
 
                 // Fractions of 0.5 or more round up, smaller ones round down.
                 var roundUp = (newValue % 1) >= 0.5 ? (1 - (newValue % 1)) : -(newValue % 1);
-                var str = newValue.ToString();
                 newValue += roundUp;
             }
             return newValue;

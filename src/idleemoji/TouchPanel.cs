@@ -44,7 +44,7 @@ namespace idleemoji
         /// <summary>
         /// Aspect ratio relative to 9:16 (0.5625); a 1080x1920 screen gives 1.
         /// </summary>
-        private float _scaleCoefficient => (float)Screen.width / (float)Screen.height / 0.5625f;
+        private float _scaleCoefficient => (float)Screen.width / Screen.height / 0.5625f;
         /// <summary>
         /// Multiplies the serialized widths in place, so calling it twice would scale them twice;
         /// Start calls it once.

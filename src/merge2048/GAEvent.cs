@@ -5,10 +5,6 @@ namespace merge2048
 {
     public class GAEvent : SingletonMono<GAEvent>
     {
-        public GAEvent() : base()
-        {
-        }
-
         #pragma warning disable CS0414
         private int m_FirstMergeNum;
         #pragma warning restore CS0414
@@ -69,9 +65,8 @@ namespace merge2048
 
         public void ShowVideo()
         {
-            bool fetch = FetchVideo();
             // If no rewarded ad is loaded nothing happens and neither result callback runs.
-            if (fetch)
+            if (FetchVideo())
             {
                 AdManager.Instance.ShowReward((bool success) =>
                 {

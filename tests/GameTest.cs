@@ -67,7 +67,7 @@ public abstract class GameTest : IDisposable
     }
 
     protected static Circle[] Circles() => Physics2D.OverlapCircleAll(new Vector2(0, 0), 100)
-        .Where(c => c.transform.CompareTag("Circle")).Select(c => c.GetComponent<Circle>()).ToArray();
+        .Where(c => c.CompareTag("Circle")).Select(c => c.GetComponent<Circle>()).ToArray();
 
     protected static void Tap(Vector3 world) => Do(FormattableString.Invariant($"tap {(world.x + 2.8125f) / 5.625f * 1080} {(world.y + 5) / 10 * 1920}"));
 

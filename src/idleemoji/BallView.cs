@@ -71,7 +71,7 @@ namespace idleemoji
 
             foreach (var c in Physics2D.OverlapCircleAll(pos, radius))
             {
-                if (!c.transform.CompareTag("Circle")) continue;
+                if (!c.CompareTag("Circle")) continue;
                 var away = (pos - (Vector2)c.transform.position).normalized;
                 // A ball already moving away from this circle has hit it.
                 if (away.x * _direction.x + away.y * _direction.y > 0) continue;

@@ -208,7 +208,7 @@ namespace idleemoji {
         private bool isCirclesDetected(Vector2 pos) {
             Collider2D[] arr = Physics2D.OverlapCircleAll(pos, _circleSize + _circleOffset);
             foreach(Collider2D c in arr) {
-                if(c.transform.CompareTag("Circle")) return true;
+                if(c.CompareTag("Circle")) return true;
             }
             return false;
         }

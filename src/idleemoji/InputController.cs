@@ -26,7 +26,7 @@ namespace idleemoji
             Vector2 point = Camera.main.ScreenToWorldPoint(Input.mousePosition);
             foreach (var c in Physics2D.OverlapCircleAll(point, _tapRadius))
             {
-                if (!c.transform.CompareTag("Circle")) continue;
+                if (!c.CompareTag("Circle")) continue;
                 c.GetComponent<Circle>().Hit(_touchStats.damageCurrentBoosted * BallsController.instance.touchBooster.currentMultiplier);
                 return;
             }
